@@ -28,7 +28,7 @@ public class ValtaVioTests : IClassFixture<Host>, IDisposable
         var child = new GameObject();
         child.transform.parent = root.transform;
         child.AddComponent<ParticleSystem>();
-        return root.GetComponentsInChildren<ParticleSystem>().Single().gameObject;
+        return child;
     }
 
     public void Dispose()
