@@ -180,13 +180,13 @@ public class ValtaVioTests : IClassFixture<Host>, IDisposable
             play();
             return Calls.Count(call => call.Method == "WearNTear.UpdateWear");
         }
-        Set("RemovePieceOptimization", true);
+        Set("OptimizePieceObjects", true);
         Assert.Equal(5, Walked(() => New().AddComponent<WearNTearUpdater>()));
         Assert.Equal(new[] { 0f, 1000f, 1000f }, pieces.Take(3).Select(piece => piece.m_health));
         Assert.Equal(new[] { 5, 2, 0, 5 }, new[] { 0, 1, 2, 3 }.Select(i => Walked(() => PlayerLoop.Frame())));
         Assert.DoesNotContain(Calls, call => call.Ran);
         Assert.False(Ran("WearNTear.UpdateVisual", pieces[0].UpdateVisual));
-        Set("RemovePieceOptimization", false);
+        Set("OptimizePieceObjects", false);
         Assert.Equal(12, Walked(() => New().AddComponent<WearNTearUpdater>()));
         Assert.All(Calls.Where(call => call.Method == "WearNTear.UpdateWear"), call => Assert.True(call.Ran));
         Assert.True(Ran("WearNTear.UpdateVisual", pieces[0].UpdateVisual));
@@ -202,7 +202,7 @@ public class ValtaVioTests : IClassFixture<Host>, IDisposable
         (sync.m_characterParentSync, sync.m_velocity, gameObject.transform.position) = (true, new Vector3(0f, 0f, 9f), new Vector3(8f, 8f, 8f));
         gameObject.AddComponent<ZSyncAnimation>();
         var values = sync.m_nview.GetZDO().m_values;
-        Set("RemoveNETOptimization", true);
+        Set("OptimizeNET", true);
         Player.m_players.Add(New().AddComponent<Player>());
         gameObject.transform.hasChanged = true;
         Assert.False(Ran("ZSyncTransform.LateUpdate"));

@@ -29,8 +29,8 @@ namespace ValtaVio
         static ConfigEntry<bool> RemoveStaticPhysics;
         static ConfigEntry<bool> RemoveFloating;
         static ConfigEntry<bool> RemoveWindmillMechanics;
-        static ConfigEntry<bool> RemovePieceOptimization;
-        static ConfigEntry<bool> RemoveNETOptimization;
+        static ConfigEntry<bool> OptimizePieceObjects;
+        static ConfigEntry<bool> OptimizeNET;
         static ConfigEntry<bool> RemoveFootstep;
         static ConfigEntry<bool> RemoveReflections;
         static ConfigEntry<bool> RemoveHuginRaven;
@@ -56,8 +56,8 @@ namespace ValtaVio
             RemoveStaticPhysics = Config.Bind<bool>("Options", "RemoveStaticPhysics", true, "Removes static physics mechanics (Heavy)");
             RemoveFloating = Config.Bind<bool>("Options", "RemoveFloating", true, "Removes floating on water mechanics (Heavy)");
             RemoveWindmillMechanics = Config.Bind<bool>("Options", "RemoveWindmillMechanics", true, "Removes windmill animation mechanics (Slight Heavy)");
-            RemovePieceOptimization = Config.Bind<bool>("Options", "OptimizePieceObjects", true, "Optimize piece (buildings) mechanics (VERY HEAVY)");
-            RemoveNETOptimization = Config.Bind<bool>("Options", "OptimizeNET", true, "Optimize NET stuff. Most of multiplayer mechanics working even when you're alone. (Slight Heavy)");
+            OptimizePieceObjects = Config.Bind<bool>("Options", "OptimizePieceObjects", true, "Optimize piece (buildings) mechanics (VERY HEAVY)");
+            OptimizeNET = Config.Bind<bool>("Options", "OptimizeNET", true, "Optimize NET stuff. Most of multiplayer mechanics working even when you're alone. (Slight Heavy)");
             RemoveFootstep = Config.Bind<bool>("Options", "RemoveFootstep", true, "Removes footstep effects (Slight heavy)");
             RemoveReflections = Config.Bind<bool>("Options", "RemoveReflections", true, "Remove light/water reflections (Heavy)");
             RemoveHuginRaven= Config.Bind<bool>("Options", "RemoveHuginRaven", true, "Remove Hugin Raven mechanics (Slight Heavy)");
@@ -78,8 +78,8 @@ namespace ValtaVio
             configs.Add(RemoveStaticPhysics);
             configs.Add(RemoveFloating);
             configs.Add(RemoveWindmillMechanics);
-            configs.Add(RemovePieceOptimization);
-            configs.Add(RemoveNETOptimization);
+            configs.Add(OptimizePieceObjects);
+            configs.Add(OptimizeNET);
             configs.Add(RemoveFootstep);
             configs.Add(RemoveReflections);
             configs.Add(RemoveHuginRaven);
@@ -100,7 +100,7 @@ namespace ValtaVio
             {
                 List<WearNTear> cache = WearNTear.GetAllInstaces();
                 int i = 0;
-                int iterations = RemovePieceOptimization.Value ? 5 : 50;
+                int iterations = OptimizePieceObjects.Value ? 5 : 50;
                 while (i < cache.Count)
                 {
                     for (int j = 0; j < iterations; j++)
@@ -372,7 +372,7 @@ namespace ValtaVio
         {
             static bool Prefix()
             {
-                return !RemovePieceOptimization.Value;
+                return !OptimizePieceObjects.Value;
             }
         }
         [HarmonyPatch(typeof(LightFlicker), "Update")]
@@ -552,7 +552,7 @@ namespace ValtaVio
         {
             static bool Prefix()
             {
-                return !RemoveNETOptimization.Value || Player.m_players.Count > 1;
+                return !OptimizeNET.Value || Player.m_players.Count > 1;
             }
         }
         [HarmonyPatch(typeof(ZSyncTransform), "FixedUpdate")]
@@ -560,7 +560,7 @@ namespace ValtaVio
         {
             static bool Prefix()
             {
-                return !RemoveNETOptimization.Value || Player.m_players.Count > 1;
+                return !OptimizeNET.Value || Player.m_players.Count > 1;
             }
         }
         [HarmonyPatch(typeof(ZSyncTransform), "LateUpdate")]
@@ -568,7 +568,7 @@ namespace ValtaVio
         {
             static bool Prefix(ZSyncTransform __instance)
             {
-                if (RemoveNETOptimization.Value && Player.m_players.Count <= 1)
+                if (OptimizeNET.Value && Player.m_players.Count <= 1)
                 {
                     ZDO zDO = __instance.m_nview.GetZDO();
                     if (__instance.m_syncPosition)
@@ -607,7 +607,7 @@ namespace ValtaVio
         {
             static bool Prefix(WearNTear __instance)
             {
-                if (RemovePieceOptimization.Value)
+                if (OptimizePieceObjects.Value)
                 {
                     if (__instance.m_nview.IsValid() && __instance.m_nview.IsOwner() && __instance.ShouldUpdate())
                     {
