@@ -13,9 +13,9 @@ namespace ValtaVio
     [BepInPlugin("ValtaVio", "ValtaVio", "4.0.0")]
     public class ValtaVio : BaseUnityPlugin
     {
-        static ValtaVio _thistype;
+        static ValtaVio _instance;
 
-        HarmonyLib.Harmony harm = new HarmonyLib.Harmony("ValtaVio");
+        Harmony harmony = new Harmony("ValtaVio");
         static bool _shouldDisplayMenu;
         static Rect menu;
 
@@ -90,11 +90,11 @@ namespace ValtaVio
             configs.Add(RemoveWeaponTrail);
             configs.Add(RemoveWindUpdate);
 
-            _thistype = this;
-            harm.PatchAll();
+            _instance = this;
+            harmony.PatchAll();
 
         }
-        static IEnumerator NewWRNcorout()
+        static IEnumerator WearNTearUpdateCoroutine()
         {
             while (true)
             {
@@ -157,22 +157,22 @@ namespace ValtaVio
             text.fontSize = 30;
             GUI.backgroundColor = Color.black;
             menu = new Rect(Screen.width / 4f, Screen.height / 4f, Screen.width / 2f, Screen.height / 2f);
-            GUI.Window(4312245, menu, GUIBUILDER, "ValtaVio options");
+            GUI.Window(4312245, menu, DrawMenuWindow, "ValtaVio options");
 
-            GUI.Window(431224533, menu, bscreen, "");
-            GUI.Window(431224522, menu, bscreen, "");
-            GUI.Window(431224511, menu, bscreen, "");
+            GUI.Window(431224533, menu, DrawEmptyWindow, "");
+            GUI.Window(431224522, menu, DrawEmptyWindow, "");
+            GUI.Window(431224511, menu, DrawEmptyWindow, "");
         }
         static int PREVSECTOR = 0;
         static bool CANUPDATE = true;
         static int CheckFrame = 0;
-        private void bscreen(int id)
+        private void DrawEmptyWindow(int id)
         {
 
         }
 
         Vector2 scrollPos;
-        private void GUIBUILDER(int id)
+        private void DrawMenuWindow(int id)
         {
             scrollPos = GUILayout.BeginScrollView(scrollPos, false, true);
             GUILayout.BeginVertical();
@@ -452,12 +452,12 @@ namespace ValtaVio
         }
 
         [HarmonyPatch(typeof(WearNTearUpdater), "Awake")]
-        static class WRNTlol
+        static class WearNTearUpdaterOptimize
         {
             static bool Prefix()
             {             
-                _thistype.StopAllCoroutines();
-                _thistype.StartCoroutine(ValtaVio.NewWRNcorout());
+                _instance.StopAllCoroutines();
+                _instance.StartCoroutine(WearNTearUpdateCoroutine());
                 return false;
             }
 
@@ -603,7 +603,7 @@ namespace ValtaVio
             }
         }
         [HarmonyPatch(typeof(WearNTear), "UpdateWear")]
-        static class WRNtearOptimize
+        static class WearNTearOptimize
         {
             static bool Prefix(WearNTear __instance)
             {
