@@ -214,7 +214,7 @@ namespace ValtaVio
 
 
         [HarmonyPatch(typeof(WaterVolume), "Update")]
-        static class Patch1
+        static class WaterVolumeUpdatePatch
         {
             static bool Prefix(WaterVolume __instance)
             {
@@ -242,7 +242,7 @@ namespace ValtaVio
             }
         }
         [HarmonyPatch(typeof(WaterTrigger), "Update")]
-        static class Patch2
+        static class WaterTriggerUpdatePatch
         {
             static bool Prefix()
             {
@@ -250,7 +250,7 @@ namespace ValtaVio
             }
         }
         [HarmonyPatch(typeof(ClutterSystem), "LateUpdate")]
-        static class Patch3
+        static class ClutterSystemLateUpdatePatch
         {
             static bool Prefix()
             {
@@ -258,7 +258,7 @@ namespace ValtaVio
             }
         }
         [HarmonyPatch(typeof(Fish), "FixedUpdate")]
-        static class Patch4
+        static class FishFixedUpdatePatch
         {
             static void Postfix(Fish __instance)
             {
@@ -269,7 +269,7 @@ namespace ValtaVio
             }
         }
         [HarmonyPatch(typeof(SmokeSpawner), "Update")]
-        static class Patch5
+        static class SmokeSpawnerUpdatePatch
         {
             static bool Prefix()
             {
@@ -277,7 +277,7 @@ namespace ValtaVio
             }
         }
         [HarmonyPatch(typeof(Ragdoll), "FixedUpdate")]
-        static class Patch6
+        static class RagdollFixedUpdatePatch
         {
             static bool Prefix()
             {
@@ -285,7 +285,7 @@ namespace ValtaVio
             }
         }
         [HarmonyPatch(typeof(RandomFlyingBird), "FixedUpdate")]
-        static class Patch7
+        static class RandomFlyingBirdFixedUpdatePatch
         {
             static void Postfix(RandomFlyingBird __instance)
             {
@@ -296,7 +296,7 @@ namespace ValtaVio
             }
         }
         [HarmonyPatch(typeof(InstanceRenderer), "Update")]
-        static class Patch8
+        static class InstanceRendererUpdatePatch
         {
             static bool Prefix()
             {
@@ -304,7 +304,7 @@ namespace ValtaVio
             }
         }
         [HarmonyPatch(typeof(StaticPhysics), "SUpdate")]
-        static class Patch9
+        static class StaticPhysicsSUpdatePatch
         {
             static bool Prefix()
             {
@@ -312,7 +312,7 @@ namespace ValtaVio
             }
         }
         [HarmonyPatch(typeof(Floating), "FixedUpdate")]
-        static class Patch10
+        static class FloatingFixedUpdatePatch
         {
             static bool Prefix()
             {
@@ -320,7 +320,7 @@ namespace ValtaVio
             }
         }
         [HarmonyPatch(typeof(FootStep), "Update")]
-        static class Patch11
+        static class FootStepUpdatePatch
         {
             static bool Prefix()
             {
@@ -328,7 +328,7 @@ namespace ValtaVio
             }
         }
         [HarmonyPatch(typeof(ReflectionUpdate), "Update")]
-        static class Patch12
+        static class ReflectionUpdateUpdatePatch
         {
             static bool Prefix()
             {
@@ -336,7 +336,7 @@ namespace ValtaVio
             }
         }
         [HarmonyPatch(typeof(Windmill), "Update")]
-        static class Patch13
+        static class WindmillUpdatePatch
         {
             static bool Prefix()
             {
@@ -344,7 +344,7 @@ namespace ValtaVio
             }
         }
         [HarmonyPatch(typeof(Raven), "Update")]
-        static class Patch14
+        static class RavenUpdatePatch
         {
             static bool Prefix()
             {
@@ -352,7 +352,7 @@ namespace ValtaVio
             }
         }
         [HarmonyPatch(typeof(MistEmitter), "Update")]
-        static class Patch15
+        static class MistEmitterUpdatePatch
         {
             static bool Prefix()
             {
@@ -360,7 +360,7 @@ namespace ValtaVio
             }
         }
         [HarmonyPatch(typeof(Tail), "LateUpdate")]
-        static class Patch16
+        static class TailLateUpdatePatch
         {
             static bool Prefix()
             {
@@ -368,7 +368,7 @@ namespace ValtaVio
             }
         }
         [HarmonyPatch(typeof(WearNTear), "UpdateVisual")]
-        static class Patch17
+        static class WearNTearUpdateVisualPatch
         {
             static bool Prefix()
             {
@@ -376,7 +376,7 @@ namespace ValtaVio
             }
         }
         [HarmonyPatch(typeof(LightFlicker), "Update")]
-        static class Patch18
+        static class LightFlickerUpdatePatch
         {
             static bool Prefix()
             {
@@ -384,7 +384,7 @@ namespace ValtaVio
             }
         }
         [HarmonyPatch(typeof(ParticleDecal), "OnParticleCollision")]
-        static class Patch19
+        static class ParticleDecalOnParticleCollisionPatch
         {
             static bool Prefix()
             {
@@ -392,7 +392,7 @@ namespace ValtaVio
             }
         }
         [HarmonyPatch(typeof(Thunder), "Update")]
-        static class Patch20
+        static class ThunderUpdatePatch
         {
             static bool Prefix()
             {
@@ -400,7 +400,7 @@ namespace ValtaVio
             }
         }
         [HarmonyPatch(typeof(EnvMan), "UpdateWind")]
-        static class Patch21
+        static class EnvManUpdateWindPatch
         {
             static bool Prefix()
             {
@@ -413,7 +413,7 @@ namespace ValtaVio
             }
         }
         [HarmonyPatch(typeof(DistantFogEmitter), "Update")]
-        static class Patch22
+        static class DistantFogEmitterUpdatePatch
         {
             static bool Prefix()
             {
@@ -421,7 +421,7 @@ namespace ValtaVio
             }
         }
         [HarmonyPatch(typeof(EnvMan), "Awake")]
-        static class Patch23
+        static class EnvManAwakePatch
         {
             static void Postfix(EnvMan __instance)
             {
@@ -443,7 +443,7 @@ namespace ValtaVio
             }
         }
         [HarmonyPatch(typeof(MeleeWeaponTrail), "FixedUpdate")]
-        static class Patch24
+        static class MeleeWeaponTrailFixedUpdatePatch
         {
             static bool Prefix()
             {
@@ -481,7 +481,7 @@ namespace ValtaVio
                 typeof(Vector3),
                 typeof(Quaternion)
 })]
-        static class RemoveParticles2
+        static class RemoveInstantiatedParticles
         {
             static void Postfix(UnityEngine.Object __result)
             {
@@ -505,7 +505,7 @@ namespace ValtaVio
                 typeof(Quaternion),
                 typeof(Transform)
 })]
-        static class RemoveParticles5
+        static class RemoveInstantiatedParentedParticles
         {
             static void Postfix(UnityEngine.Object __result)
             {
@@ -548,7 +548,7 @@ namespace ValtaVio
 
 
         [HarmonyPatch(typeof(ZSyncAnimation), "FixedUpdate")]
-        static class SyncOptimize
+        static class AnimationSyncOptimize
         {
             static bool Prefix()
             {
@@ -556,7 +556,7 @@ namespace ValtaVio
             }
         }
         [HarmonyPatch(typeof(ZSyncTransform), "FixedUpdate")]
-        static class SyncOptimize2
+        static class TransformSyncOptimize
         {
             static bool Prefix()
             {
@@ -564,7 +564,7 @@ namespace ValtaVio
             }
         }
         [HarmonyPatch(typeof(ZSyncTransform), "LateUpdate")]
-        static class SyncOptimize3
+        static class TransformLateSyncOptimize
         {
             static bool Prefix(ZSyncTransform __instance)
             {
