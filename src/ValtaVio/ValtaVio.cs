@@ -179,7 +179,7 @@ namespace ValtaVio
             foreach (var item in configs)
             {
                 GUILayout.BeginHorizontal();
-                if (GUILayout.Button(item.Value ? $"<color=green><b>ENABLED</b></color>" : $"<color=red><b>DISABLED</b></color>", button))
+                if (GUILayout.Button(item.Value ? "<color=green><b>ENABLED</b></color>" : "<color=red><b>DISABLED</b></color>", button))
                 {
                     item.Value = !item.Value;
                     Config.Save();
@@ -626,7 +626,7 @@ namespace ValtaVio
                         }
                         if (num > 0f)
                         {
-                            float damage = num / 100f * (float)__instance.m_health;
+                            float damage = num / 100f * __instance.m_health;
                             __instance.ApplyDamage(damage);
                         }
                     }
